@@ -173,10 +173,9 @@ namespace SecureMemorandum
                 }
 
 
+                // 確認用のパスワード画面の用意
+                using (PasswordForm confirmativeForm = new PasswordForm())
                 {
-                    // 確認用のパスワード画面の用意
-                    PasswordForm confirmativeForm = new PasswordForm();
-
                     // 確認用パスワード画面への表示
                     confirmativeForm.Message = "はじめて使用するパスワードです。確認のためにもう一度入力してください。";
 
