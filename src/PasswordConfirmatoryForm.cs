@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using System.Text;
@@ -22,7 +23,7 @@ namespace SecureMemorandum
         private const int SALT_LENGTH = 128;
 
         /// <summary>
-        /// ダミーパスワードの最大数
+        /// パスワードリストの初期容量 (ダミーパスワードの想定数)
         /// </summary>
         private const int MAX_NUM_DUMMY = 1000;
         /// <summary>
@@ -126,8 +127,8 @@ namespace SecureMemorandum
 
                 // パスワードソルトとパスワードテキストのバイト配列のサイズの和の配列
                 byte[] passwordSaltByteArray = new byte[salt.Length + passwordByteArray.Length];
-                // パスワード文字列のハッシュを格納しておく配列
-                string[] passwordList = new string[MAX_NUM_DUMMY];
+                // パスワード文字列のハッシュを格納しておくリスト
+                List<string> passwordList = new List<string>(MAX_NUM_DUMMY);
                 // パスワードリストのカウント
                 int cntPasswordList = 0;
 
@@ -197,10 +198,7 @@ namespace SecureMemorandum
                                     string tmpPasswordString;
                                     while ((tmpPasswordString = sr.ReadLine()) != null)
                                     {
-                                        // The array holds MAX_NUM_DUMMY entries, so a file with
-                                        // that many hash lines leaves no room and indexing past
-                                        // the end throws.
-                                        passwordList[cntPasswordList] = tmpPasswordString;
+                                        passwordList.Add(tmpPasswordString);
                                         cntPasswordList++;
                                     }
                                 }
@@ -218,8 +216,8 @@ namespace SecureMemorandum
                                 passwordString = BitConverter.ToString(sha256.ComputeHash(passwordSaltByteArray)).Replace("-","");
                             }
 
-                            // 新規パスワードのハッシュ値を配列に保存し、リストのカウントを増やす
-                            passwordList[cntPasswordList] = passwordString;
+                            // 新規パスワードのハッシュ値をリストに保存し、リストのカウントを増やす
+                            passwordList.Add(passwordString);
                             // The count now includes the new hash, so the shuffle below writes it
                             // along with every existing line.
                             cntPasswordList++;
