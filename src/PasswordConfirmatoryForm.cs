@@ -190,7 +190,7 @@ namespace SecureMemorandum
                             if (existsFlag == true)
                             {
                                 //パスワードファイルには、先頭にソルト文字列の行を持っており、2行目以降にパスワード文字列を持っている
-                                using ( StreamReader sr = new StreamReader(Application.StartupPath + "\\Password.dat", Encoding.UTF8) )
+                                using ( StreamReader sr = new StreamReader(passwordListFileName, Encoding.UTF8) )
                                 {
                                     // Only the stored hashes are collected here; the salt and this
                                     // password's hash are reused from the first read.
@@ -223,7 +223,7 @@ namespace SecureMemorandum
                             cntPasswordList++;
 
                             // パスワードの順序をランダムに入れ替えて、ハッシュファイルに上書きで書き込む
-                            using (StreamWriter sw = new StreamWriter(Application.StartupPath + "\\Password.dat", false, Encoding.UTF8))
+                            using (StreamWriter sw = new StreamWriter(passwordListFileName, false, Encoding.UTF8))
                             {
                                 // 先頭行にソルト文字列を書き込んでおく
                                 sw.WriteLine(saltString);
